@@ -166,12 +166,11 @@ namespace Metin2Launcher.UI
         {
             Compose();
             var g = e.Graphics;
-            g.CompositingMode = CompositingMode.SourceCopy;
             g.InterpolationMode = InterpolationMode.NearestNeighbor;
-            // Only the invalidated area is copied from the composed bitmap; NearestNeighbor and
-            // SourceCopy keep the 1:1 copy exact.
+            // Only the invalidated area is copied from the composed bitmap; NearestNeighbor keeps
+            // the 1:1 copy exact. The bitmap is opaque, so a plain draw copies it as SourceCopy
+            // would; SourceCopy onto the double buffer paints black under Mono.
             g.DrawImage(_composed, e.ClipRectangle, e.ClipRectangle, GraphicsUnit.Pixel);
-            g.CompositingMode = CompositingMode.SourceOver;
             // The overlay is drawn straight onto the screen and never into the composed bitmap, so
             // moving embers and tooltips leave no marks there and need no dirty tracking.
             PaintOverlay(g, (DateTime.UtcNow - _started).TotalSeconds);

@@ -160,7 +160,7 @@ namespace Metin2Launcher.UI
         private GraphicsPath BuildPath()
         {
             var path = new GraphicsPath();
-            using (var font = BrandFonts.Make(BrandFonts.Display, EmSize, FontStyle.Bold))
+            using (var font = ElnoTra.Lake.Display(EmSize))
             {
                 float x = 0f;
                 foreach (char c in _text)

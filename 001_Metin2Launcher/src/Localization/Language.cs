@@ -1,0 +1,8 @@
+namespace Metin2Launcher.Localization
+{
+    internal enum Language
+    {
+        Turkish,
+        English,
+    }
+}
