@@ -295,9 +295,16 @@ namespace Metin2Launcher.UI
                 if (form != null)
                 {
                     // Releasing the mouse capture first lets the window manager take the faked
-                    // title-bar press and run its move loop.
-                    NativeMethods.ReleaseCapture();
-                    NativeMethods.SendMessage(form.Handle, NativeMethods.WM_NCLBUTTONDOWN, NativeMethods.HTCAPTION, 0);
+                    // title-bar press and run its move loop. Where user32 is missing (Mono) the
+                    // window simply stays put.
+                    try
+                    {
+                        NativeMethods.ReleaseCapture();
+                        NativeMethods.SendMessage(form.Handle, NativeMethods.WM_NCLBUTTONDOWN, NativeMethods.HTCAPTION, 0);
+                    }
+                    catch
+                    {
+                    }
                 }
                 return;
             }
