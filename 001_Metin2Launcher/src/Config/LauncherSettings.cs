@@ -31,15 +31,16 @@ namespace Metin2Launcher.Config
         public LauncherSettings()
         {
             SiteUrl = Read("SiteUrl", "http://127.0.0.1:8765");
-            PatchUrl = Read("PatchUrl", SiteUrl.TrimEnd('/') + "/patch/");
+            string site = SiteUrl.TrimEnd('/');
+            PatchUrl = Read("PatchUrl", site + "/patch/");
             HomepageUrl = Read("HomepageUrl", SiteUrl);
-            RegisterUrl = Read("RegisterUrl", SiteUrl.TrimEnd('/') + "/register");
-            EventsUrl = Read("EventsUrl", SiteUrl.TrimEnd('/') + "/events");
-            RankingUrl = Read("RankingUrl", SiteUrl.TrimEnd('/') + "/ranking");
-            EpUrl = Read("EpUrl", SiteUrl.TrimEnd('/') + "/ep");
-            SupportUrl = Read("SupportUrl", SiteUrl.TrimEnd('/') + "/support");
-            PresentationUrl = Read("PresentationUrl", SiteUrl.TrimEnd('/') + "/presentation");
-            NewsUrl = Read("NewsUrl", SiteUrl.TrimEnd('/') + "/news");
+            RegisterUrl = Read("RegisterUrl", site + "/register");
+            EventsUrl = Read("EventsUrl", site + "/events");
+            RankingUrl = Read("RankingUrl", site + "/ranking");
+            EpUrl = Read("EpUrl", site + "/ep");
+            SupportUrl = Read("SupportUrl", site + "/support");
+            PresentationUrl = Read("PresentationUrl", site + "/presentation");
+            NewsUrl = Read("NewsUrl", site + "/news");
             ServerDisplayName = Read("ServerDisplayName", "Melberen");
             int seconds;
             AutoStartSeconds = int.TryParse(Read("AutoStartSeconds", ""), NumberStyles.Integer,

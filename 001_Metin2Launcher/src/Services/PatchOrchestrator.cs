@@ -11,7 +11,6 @@ using Metin2Launcher.Config;
 using Metin2Launcher.Logging;
 using Metin2Launcher.Models;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Serialization;
 
 namespace Metin2Launcher.Services
 {
@@ -20,11 +19,6 @@ namespace Metin2Launcher.Services
     // launcher's own exe is its self-update and goes first.
     internal sealed class PatchOrchestrator
     {
-        private static readonly JsonSerializerSettings Json = new JsonSerializerSettings
-        {
-            ContractResolver = new DefaultContractResolver { NamingStrategy = new SnakeCaseNamingStrategy() },
-        };
-
         // Reports come at most this often while checking or downloading; the window cannot show
         // more, and every report is a trip to the UI thread.
         private const int ReportIntervalMs = 100;
@@ -57,7 +51,7 @@ namespace Metin2Launcher.Services
                 using (HttpResponseMessage response = await _http.GetAsync(new Uri(patchUrl, "manifest.json"), token))
                 {
                     response.EnsureSuccessStatusCode();
-                    manifest = JsonConvert.DeserializeObject<PatchManifest>(await response.Content.ReadAsStringAsync(), Json);
+                    manifest = JsonConvert.DeserializeObject<PatchManifest>(await response.Content.ReadAsStringAsync(), SiteApiService.Json);
                 }
                 if (manifest?.Files == null) throw new InvalidDataException("The manifest lists no files.");
             }

@@ -15,7 +15,8 @@ namespace Metin2Launcher.Services
     // and answered with null (or an empty news list); nothing here throws to the caller.
     internal sealed class SiteApiService
     {
-        private static readonly JsonSerializerSettings Json = new JsonSerializerSettings
+        // snake_case JSON onto the models; the patch manifest is read with it too.
+        internal static readonly JsonSerializerSettings Json = new JsonSerializerSettings
         {
             ContractResolver = new DefaultContractResolver { NamingStrategy = new SnakeCaseNamingStrategy() },
         };
