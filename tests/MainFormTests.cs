@@ -93,54 +93,67 @@ namespace Metin2Launcher.Tests
         public void Site_FillsNewsFactsEventsAndTheLaunchCountdown()
         {
             string at = DateTimeOffset.Now.AddHours(2).ToString("o");
-            using (var server = new TestServer(Port))
+            // Istanbul is ahead of UTC: a late-evening time without an offset keeps its own day.
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Europe/Istanbul");
+            TimeZoneInfo.ClearCachedData();
+            try
             {
-                server.Handle = path =>
+                using (var server = new TestServer(Port))
                 {
-                    if (path.StartsWith("/api/news"))
-                        return TestServer.Text("[{\"title\":\"Patch 2\",\"slug\":\"p2\",\"category\":\"yama\",\"created_at\":\"2025-06-03T10:00:00Z\"},"
-                            + "{\"title\":\"Summer event\",\"slug\":\"se\",\"category\":\"etkinlik\",\"created_at\":\"2025-06-02T10:00:00Z\"},"
-                            + "{\"title\":\"Welcome\",\"slug\":\"w\",\"category\":\"duyuru\",\"created_at\":\"2025-06-01T10:00:00Z\"}]");
-                    if (path == "/api/status")
-                        return TestServer.Text("{\"server_online\":true,\"online\":{\"total\":42},\"accounts\":700,\"characters\":310,"
-                            + "\"visibility\":{\"card_online\":true,\"accounts\":false,\"characters\":true}}");
-                    if (path == "/api/info")
-                        return TestServer.Text("{\"tagline\":\"Ride again\",\"socials\":{\"discord\":\"discord.gg/melberen\"},"
-                            + "\"launch\":{\"enabled\":true,\"at\":\"" + at + "\",\"title\":\"OPENING\"}}");
-                    if (path == "/api/events")
-                        return TestServer.Text("{\"now\":\"2025-06-01 12:00:00\",\"events\":["
-                            + "{\"name\":\"Boss rush\",\"start\":\"2025-06-02 20:00:00\",\"end\":\"2025-06-02 22:00:00\"},"
-                            + "{\"name\":\"Double drop\",\"start\":\"2025-06-01 10:00:00\",\"end\":\"2025-06-01 14:00:00\"}]}");
-                    return TestServer.Text("", 404);
-                };
+                    server.Handle = path =>
+                    {
+                        if (path.StartsWith("/api/news"))
+                            return TestServer.Text("[{\"title\":\"Patch 2\",\"slug\":\"p2\",\"category\":\"yama\",\"created_at\":\"2025-06-03T10:00:00Z\"},"
+                                + "{\"title\":\"Summer event\",\"slug\":\"se\",\"category\":\"etkinlik\",\"created_at\":\"2025-06-02T10:00:00Z\"},"
+                                + "{\"title\":\"Welcome\",\"slug\":\"w\",\"category\":\"duyuru\",\"created_at\":\"2025-06-01 22:30:00\"}]");
+                        if (path == "/api/status")
+                            return TestServer.Text("{\"server_online\":true,\"online\":{\"total\":42},\"accounts\":700,\"characters\":310,"
+                                + "\"visibility\":{\"card_online\":true,\"accounts\":false,\"characters\":true}}");
+                        if (path == "/api/info")
+                            return TestServer.Text("{\"tagline\":\"Ride again\",\"socials\":{\"discord\":\"discord.gg/melberen\"},"
+                                + "\"launch\":{\"enabled\":true,\"at\":\"" + at + "\",\"title\":\"OPENING\"}}");
+                        if (path == "/api/events")
+                            return TestServer.Text("{\"now\":\"2025-06-01 12:00:00\",\"events\":["
+                                + "{\"name\":\"Boss rush\",\"start\":\"2025-06-02 20:00:00\",\"end\":\"2025-06-02 22:00:00\"},"
+                                + "{\"name\":\"Double drop\",\"start\":\"2025-06-01 10:00:00\",\"end\":\"2025-06-01 14:00:00\"}]}");
+                        return TestServer.Text("", 404);
+                    };
 
-                WithForm((form, view) =>
-                {
-                    Pump(() => view.NewsRows.Children.Count == 3 && view.EventRows.Children.Count == 2
-                        && view.FactServer.Value == LocalizationManager.Get("ServerOpen") && view.Launch.Visible);
+                    WithForm((form, view) =>
+                    {
+                        Pump(() => view.NewsRows.Children.Count == 3 && view.EventRows.Children.Count == 2
+                            && view.FactServer.Value == LocalizationManager.Get("ServerOpen") && view.Launch.Visible);
 
-                    Assert.Equal(new[] { "Patch 2", "Summer event", "Welcome" },
-                        view.NewsRows.Children.Cast<NewsRow>().Select(r => r.Text));
-                    Assert.Equal("Patch 2", Field<string>(view.Feature, "_title"));
+                        Assert.Equal(new[] { "Patch 2", "Summer event", "Welcome" },
+                            view.NewsRows.Children.Cast<NewsRow>().Select(r => r.Text));
+                        Assert.Equal("01.06.2025", view.NewsRows.Children.Cast<NewsRow>().Last().When);
+                        Assert.Equal("Patch 2", Field<string>(view.Feature, "_title"));
 
-                    Assert.Equal("42", view.FactOnline.Value);
-                    Assert.Equal("—", view.FactAccounts.Value);
-                    Assert.Equal("310", view.FactCharacters.Value);
-                    Assert.Equal("Ride again", view.Tagline.Text);
-                    Assert.False(view.BtnDiscord.Visible);
+                        Assert.Equal("42", view.FactOnline.Value);
+                        Assert.Equal("—", view.FactAccounts.Value);
+                        Assert.Equal("310", view.FactCharacters.Value);
+                        Assert.Equal("Ride again", view.Tagline.Text);
+                        Assert.False(view.BtnDiscord.Visible);
 
-                    EventRow[] events = view.EventRows.Children.Cast<EventRow>().ToArray();
-                    Assert.True(events[0].Active);
-                    Assert.Equal("Double drop", events[0].Text);
-                    Assert.False(events[1].Active);
-                    Assert.Equal("Boss rush", events[1].Text);
+                        EventRow[] events = view.EventRows.Children.Cast<EventRow>().ToArray();
+                        Assert.True(events[0].Active);
+                        Assert.Equal("Double drop", events[0].Text);
+                        Assert.False(events[1].Active);
+                        Assert.Equal("Boss rush", events[1].Text);
 
-                    Assert.Equal("OPENING", view.Launch.Title);
-                    string time = view.Launch.Time;
-                    Assert.StartsWith("01:5", time);
-                    Pump(() => view.Launch.Time != time);
-                    Assert.NotEqual(time, view.Launch.Time);
-                });
+                        Assert.Equal("OPENING", view.Launch.Title);
+                        string time = view.Launch.Time;
+                        Assert.StartsWith("01:5", time);
+                        Pump(() => view.Launch.Time != time);
+                        Assert.NotEqual(time, view.Launch.Time);
+                    });
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
             }
         }
 

@@ -173,13 +173,17 @@ namespace Metin2Launcher.Tests
         [Fact]
         public void TryLaunch_StartsInTheGameFolderWithArguments_OrNamesAMissingFile()
         {
+            // GameFolder "." is the launcher's own folder, where the stand-in is, even when the
+            // launcher was started in another folder.
+            string startedIn = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = _dir;
             var launcher = new GameLauncherService();
+            Environment.CurrentDirectory = startedIn;
             string error;
             Assert.False(launcher.TryLaunch("missing.exe", out error));
             Assert.Contains("missing.exe", error);
 
-            // No GameFolder setting here: the game folder is the test's own, where the stand-in is.
-            string folder = new LauncherSettings().GameFolder.TrimEnd('/', '\\');
+            string folder = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
             string record = Path.Combine(folder, "started.txt");
             File.Delete(record);
             try

@@ -403,9 +403,10 @@ namespace Metin2Launcher
             if (diff.TotalMinutes < 1) return T("JustNow");
             if (diff.TotalHours < 1) return T("MinutesAgo", (int)diff.TotalMinutes);
             if (diff.TotalDays < 1) return T("HoursAgo", (int)diff.TotalHours);
-            // Items 30 days old or more show a date instead of a day count.
+            // Items 30 days old or more show a date instead of a day count; a time without an
+            // offset is local there too, as it is for the difference above.
             if (diff.TotalDays < 30) return T("DaysAgo", (int)diff.TotalDays);
-            return createdAt.Value.ToLocalTime().ToString("dd.MM.yyyy");
+            return createdAt.Value.ToUniversalTime().ToLocalTime().ToString("dd.MM.yyyy");
         }
 
         // ===================== STATUS =====================

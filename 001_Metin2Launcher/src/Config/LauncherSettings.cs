@@ -25,7 +25,8 @@ namespace Metin2Launcher.Config
         public string ConfigExeRelativePath { get; set; }
 
         // The folder that is patched and where the game and the settings tool start; the
-        // launcher ships inside the client, so its own folder is the default.
+        // launcher ships inside the client, so its own folder is the default, and a relative
+        // setting is taken from it rather than from the folder the launcher was started in.
         public string GameFolder { get; set; }
 
         public LauncherSettings()
@@ -47,7 +48,7 @@ namespace Metin2Launcher.Config
                 CultureInfo.InvariantCulture, out seconds) ? seconds : 10;
             GameExeName = Read("GameExeName", "metin2client.exe");
             ConfigExeRelativePath = Read("ConfigExeRelativePath", "ElnoTra.exe");
-            GameFolder = Path.GetFullPath(Read("GameFolder", AppDomain.CurrentDomain.BaseDirectory));
+            GameFolder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Read("GameFolder", "")));
         }
 
         private static string Read(string key, string fallback)
