@@ -399,14 +399,15 @@ namespace Metin2Launcher
             if (createdAt == null) return "";
             // Both times are compared in UTC so the "ago" text does not shift with the local time
             // zone.
-            TimeSpan diff = DateTime.UtcNow - createdAt.Value.ToUniversalTime();
+            DateTime created = createdAt.Value.ToUniversalTime();
+            TimeSpan diff = DateTime.UtcNow - created;
             if (diff.TotalMinutes < 1) return T("JustNow");
             if (diff.TotalHours < 1) return T("MinutesAgo", (int)diff.TotalMinutes);
             if (diff.TotalDays < 1) return T("HoursAgo", (int)diff.TotalHours);
-            // Items 30 days old or more show a date instead of a day count; a time without an
-            // offset is local there too, as it is for the difference above.
+            // Items 30 days old or more show a date instead of a day count: the local day of the
+            // same instant the difference was taken from.
             if (diff.TotalDays < 30) return T("DaysAgo", (int)diff.TotalDays);
-            return createdAt.Value.ToUniversalTime().ToLocalTime().ToString("dd.MM.yyyy");
+            return created.ToLocalTime().ToString("dd.MM.yyyy");
         }
 
         // ===================== STATUS =====================
