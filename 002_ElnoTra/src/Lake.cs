@@ -86,7 +86,7 @@ namespace ElnoTra
             {
                 new PointF(cx, cy - r), new PointF(cx + r, cy), new PointF(cx, cy + r), new PointF(cx - r, cy)
             };
-            using (SolidBrush w = new SolidBrush(fill)) g.FillPolygon(w, pts);
+            using (SolidBrush b = new SolidBrush(fill)) g.FillPolygon(b, pts);
             using (Pen pen = new Pen(edge)) g.DrawPolygon(pen, pts);
         }
     }
@@ -161,8 +161,8 @@ namespace ElnoTra
                                   _selected || _hover ? Lake.GoldTop : Lake.Muted,
                                   TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
             if (_selected)
-                using (SolidBrush w = new SolidBrush(Lake.BronzeHi))
-                    e.Graphics.FillRectangle(w, 8, Height - 3, Width - 16, 2);
+                using (SolidBrush b = new SolidBrush(Lake.BronzeHi))
+                    e.Graphics.FillRectangle(b, 8, Height - 3, Width - 16, 2);
         }
     }
 
@@ -212,7 +212,7 @@ namespace ElnoTra
         {
             Graphics g = e.Graphics;
             g.Clear(BackColor);
-            g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+            g.SmoothingMode = SmoothingMode.AntiAlias;
 
             float mid = Height / 2f;
             RectangleF track = new RectangleF(8, mid - 3, Width - 16, 6);
@@ -265,7 +265,7 @@ namespace ElnoTra
                 // in it.
                 using (SolidBrush b = new SolidBrush(Lake.OutlineTop)) g.FillRectangle(b, Width - 22, 0, 22, Height);
                 using (Pen pen = new Pen(Lake.Frame)) g.DrawRectangle(pen, 0, 0, Width - 1, Height - 1);
-                g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+                g.SmoothingMode = SmoothingMode.AntiAlias;
                 float cx = Width - 11, cy = Height / 2f;
                 using (SolidBrush b = new SolidBrush(Lake.BronzeHi))
                     g.FillPolygon(b, new PointF[] { new PointF(cx - 4, cy - 2), new PointF(cx + 4, cy - 2), new PointF(cx, cy + 3) });
