@@ -336,7 +336,7 @@ namespace Metin2Launcher
 
             for (int i = 0; i < view.NewsRows.Children.Count; i++)
             {
-                ((NewsRow)(object)view.NewsRows.Children[i]).Selected = i == index;
+                ((NewsRow)view.NewsRows.Children[i]).Selected = i == index;
             }
 
             Image cached;
@@ -420,10 +420,9 @@ namespace Metin2Launcher
             SiteStatusVisibility v = status.Visibility ?? new SiteStatusVisibility();
             SetServerPill(status.ServerOnline);
 
-            FactItem online = view.FactOnline;
             // A count is only shown when the server reports it and the site's visibility settings
             // allow it; otherwise a dash is shown.
-            online.Value = status.ServerOnline && v.CardOnline && status.Online?.Total != null
+            view.FactOnline.Value = status.ServerOnline && v.CardOnline && status.Online?.Total != null
                 ? status.Online.Total.Value.ToString("N0", Culture) : "—";
 
             view.FactAccounts.Value = v.Accounts && status.Accounts != null
@@ -528,10 +527,10 @@ namespace Metin2Launcher
             int maxBottom = r.Bottom - 8;
 
             int y = top;
-            foreach (var entry in active.Select(a => new { e = a, a = true }).Concat(upcoming.Select(u => new { e = u, a = false })))
+            foreach (var entry in active.Select(a => new { Item = a, Active = true }).Concat(upcoming.Select(u => new { Item = u, Active = false })))
             {
-                var (start, end, onlyStart) = (entry.e.Start, entry.e.End, entry.e.Event.OnlyStart);
-                int itemHeight = EventRow.HeightFor(entry.a);
+                var (start, end, onlyStart) = (entry.Item.Start, entry.Item.End, entry.Item.Event.OnlyStart);
+                int itemHeight = EventRow.HeightFor(entry.Active);
                 // Rows stop at the first one that would pass the panel bottom; later events are
                 // not shown.
                 if (y + itemHeight > maxBottom) break;
@@ -542,11 +541,11 @@ namespace Metin2Launcher
 
                 EventRow row = new EventRow
                 {
-                    Text = entry.e.Event.Name,
-                    When = entry.a
+                    Text = entry.Item.Event.Name,
+                    When = entry.Active
                         ? range
                         : DayLabel(start, now) + " · " + range,
-                    Active = entry.a,
+                    Active = entry.Active,
                     ActiveCaption = T("EventActive"),
                     Bounds = new Rectangle(itemX, y, itemW, itemHeight),
                 };

@@ -225,7 +225,7 @@ namespace Metin2Launcher.UI
                 // Runs 300 steps of 33 ms (about ten simulated seconds) so the snapshot shows
                 // embers spread through their lives instead of all newly spawned. This moves the
                 // live field forward too.
-                for (int i = 0; i < 300; i++) _embers.Advance(0.033);
+                for (int i = 0; i < 300; i++) _embers.Advance(FrameMs / 1000.0);
                 PaintOverlay(g, seconds);
                 _animate = previous;
             }

@@ -4,8 +4,8 @@ using System.Drawing.Drawing2D;
 namespace Metin2Launcher.UI
 {
     // Side buttons and the website pill: ghost outline, lift on hover.
-    // Feature: the stronger footer CTAs: a wine block carrying an icon tile,
-    // a sub-line caption and the play-tinted arrow.
+    // Feature: the stronger hero CTA: a bronze-framed block carrying an icon tile,
+    // a sub-line caption and the open-in-new arrow.
     internal sealed class CtaButton : Widget
     {
         public string Title { get; set; }

@@ -19,15 +19,15 @@ namespace Metin2Launcher.UI
             // The top rule is two halves fading outward from full bronze at the centre, where the
             // star sits.
             float mid = Bounds.X + Bounds.Width / 2f;
-            using (var edge = new System.Drawing.Drawing2D.LinearGradientBrush(
+            using (var leftEdge = new System.Drawing.Drawing2D.LinearGradientBrush(
                 new RectangleF(Bounds.X - 1, Bounds.Y, Bounds.Width / 2f + 2, 1),
                 Color.FromArgb(40, Theme.Bronze), Theme.Bronze, System.Drawing.Drawing2D.LinearGradientMode.Horizontal))
-            using (var edge2 = new System.Drawing.Drawing2D.LinearGradientBrush(
+            using (var rightEdge = new System.Drawing.Drawing2D.LinearGradientBrush(
                 new RectangleF(mid - 1, Bounds.Y, Bounds.Width / 2f + 2, 1),
                 Theme.Bronze, Color.FromArgb(40, Theme.Bronze), System.Drawing.Drawing2D.LinearGradientMode.Horizontal))
             {
-                g.FillRectangle(edge, Bounds.X, Bounds.Y, Bounds.Width / 2f, 1);
-                g.FillRectangle(edge2, mid, Bounds.Y, Bounds.Width / 2f, 1);
+                g.FillRectangle(leftEdge, Bounds.X, Bounds.Y, Bounds.Width / 2f, 1);
+                g.FillRectangle(rightEdge, mid, Bounds.Y, Bounds.Width / 2f, 1);
             }
 
             Shapes.Diamond(g, mid, Bounds.Y + 0.5f, 4f, Theme.BronzeHi, Theme.InkEdge);

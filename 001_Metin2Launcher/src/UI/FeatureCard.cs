@@ -59,15 +59,15 @@ namespace Metin2Launcher.UI
         private Rectangle DotRect(int i)
         {
             // The active dot is 16 px wide, the others 6 px.
-            int W(int k) { return k == _activeDot ? 16 : 6; }
+            int DotWidth(int k) { return k == _activeDot ? 16 : 6; }
             // Total strip width: three dots with one active gives 6·2 + 16 + 6 + 6 = 40 px,
             // right-aligned 12 px from the edge.
             int total = DotGap * (_dotCount - 1);
-            for (int k = 0; k < _dotCount; k++) total += W(k);
+            for (int k = 0; k < _dotCount; k++) total += DotWidth(k);
 
             int x = Bounds.Right - 12 - total;
-            for (int k = 0; k < i; k++) x += W(k) + DotGap;
-            return new Rectangle(x, Bounds.Y + 13, W(i), 3);
+            for (int k = 0; k < i; k++) x += DotWidth(k) + DotGap;
+            return new Rectangle(x, Bounds.Y + 13, DotWidth(i), 3);
         }
 
         // Returns true when a dot was clicked.
@@ -79,7 +79,7 @@ namespace Metin2Launcher.UI
                 var r = DotRect(i);
                 // Grows each 3 px tall dot to 21 px and its width by 6, so small dots are easy to
                 // hit.
-                r.Inflate(3, 9); // an easy target
+                r.Inflate(3, 9);
                 if (!r.Contains(p)) continue;
 
                 DotClicked?.Invoke(i);

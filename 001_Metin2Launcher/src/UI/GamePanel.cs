@@ -3,7 +3,7 @@ using System.Drawing.Drawing2D;
 
 namespace Metin2Launcher.UI
 {
-    // A column of the hero deck: translucent wine fill, hairline
+    // A column of the hero deck: translucent dark fill, hairline
     // bronze frame with corner stars, top glow inside, divider + heading.
     internal sealed class GamePanel : Widget
     {
@@ -51,7 +51,7 @@ namespace Metin2Launcher.UI
                 using (var dividerBrush = new LinearGradientBrush(
                     new RectangleF(dividerX, dividerY, Bounds.Width - 28, 1),
                     Theme.Line, Color.FromArgb(0, Theme.Line), LinearGradientMode.Horizontal))
-                    g.FillRectangle(dividerBrush, Bounds.X + 14, Bounds.Y + 36, Bounds.Width - 28, 1);
+                    g.FillRectangle(dividerBrush, dividerX, dividerY, Bounds.Width - 28, 1);
             }
         }
     }

@@ -26,8 +26,6 @@ namespace Metin2Launcher.UI
 
         public override void Paint(Graphics g)
         {
-            float chipW = 0;
-
             if (Hovered || _selected)
             {
                 using (var brush = new SolidBrush(Color.FromArgb(Hovered ? 180 : 110, Theme.PanelHi)))
@@ -40,7 +38,7 @@ namespace Metin2Launcher.UI
             }
 
             // The chip width returned here positions the headline.
-            chipW = Chip.Paint(g, Category, CategoryFill, CategoryText, Bounds.X + 9, Bounds.Y + (Bounds.Height - 19) / 2f);
+            float chipW = Chip.Paint(g, Category, CategoryFill, CategoryText, Bounds.X + 9, Bounds.Y + (Bounds.Height - 19) / 2f);
 
             // The timestamp is measured first so it keeps its full width and the headline is
             // squeezed instead.
